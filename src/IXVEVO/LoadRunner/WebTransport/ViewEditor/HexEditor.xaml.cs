@@ -32,6 +32,8 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
         public HexEditor()
         {
             InitializeComponent();
+            this.htbHexData.HexSelectionChanged += this.TxtHexCustomSelection;
+            this.rtbRawData.RawSelectionChanged += this.TxtRawCustomSelection;
 
             this.ViewPriority = ViewPriorityTypes.DefaultEditor;
             NumOfColumns = 16;
