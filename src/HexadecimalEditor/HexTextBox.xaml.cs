@@ -44,7 +44,7 @@ namespace HexadecimalEditor
             get
             {
                 StringBuilder selection = new StringBuilder();
-                for (int i = sFirst; i < sLast; i++)
+                for (int i = Math.Min(sFirst, sLast); i >= 0 && i <= Math.Max(sFirst, sLast); i++)
                 {
                     selection.Append(this.Text[i]);
                 }

@@ -44,7 +44,7 @@ namespace HexadecimalEditor
             get
             {
                 StringBuilder selection = new StringBuilder();
-                for (int i = sFirst; i < sLast; i++)
+                for (int i = Math.Min(sFirst, sLast); i >= 0 && i <= Math.Max(sFirst, sLast); i++)
                 {
                     selection.Append(this.Text[i]);
                 }
@@ -128,8 +128,8 @@ namespace HexadecimalEditor
         }
 
         /// <summary>
-        /// HexSelectionText reads from sFirst up to but not including sLast, so a drag back onto
-        /// the anchor leaves the drag unfinished.
+        /// The drag stays active until a release with a non-empty selection; a plain click leaves
+        /// it open.
         /// </summary>
         protected override void OnMouseUp(MouseButtonEventArgs e)
         {

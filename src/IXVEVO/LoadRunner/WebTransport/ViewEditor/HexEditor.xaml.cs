@@ -15,8 +15,8 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
     [EditorMetadata("HexEditor", new SnapshotManager.SectionDataType[] { SnapshotManager.SectionDataType.Binary, SnapshotManager.SectionDataType.Text })]
     public partial class HexEditor : ViewEditorBase
     {
-        // Response body decoded with the system ANSI code page; ParseData re-encodes it with the
-        // same code page to get bytes back for display.
+        // Response body decoded as ISO-8859-1, one char per byte; ParseData re-encodes it with the
+        // same encoding to get the exact bytes back for display.
         private string Data { get; set; }
         // Bytes per dump row. The hex grouping math assumes a multiple of 4; with 16, each hex row
         // holds 4 groups of 4 bytes.
@@ -52,7 +52,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             // Throws InvalidCastException if the payload is anything but a MemoryStream; the
             // editor is only registered for Binary and Text sections.
             System.IO.MemoryStream tempData = (System.IO.MemoryStream)data;
-            Data = Encoding.Default.GetString(tempData.ToArray());
+            Data = Encoding.GetEncoding("ISO-8859-1").GetString(tempData.ToArray());
             ParseData();
             return Show();
 
@@ -138,7 +138,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             int rowIndex = NumOfColumns * -1;
 
             byte[] allData = 
-                (byte[])Encoding.Default.GetBytes(this.Data)
+                (byte[])Encoding.GetEncoding("ISO-8859-1").GetBytes(this.Data)
                 .Clone();
 
             // Header is limited to the data length, so 5 bytes produce headers 00 to 04 only.
@@ -194,9 +194,9 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             }
         }
 
-        // Static, so the suppression flag is shared by every HexEditor instance.
-        private static bool txtRowForceSelect = false;
-        private static bool txtColForceSelect = false;
+        // Set while a handler's own Select runs, so the SelectionChanged it raises is skipped.
+        private bool txtRowForceSelect = false;
+        private bool txtColForceSelect = false;
 
 
         private void txtRowIndex_SelectionChanged(object sender, System.Windows.RoutedEventArgs e)
@@ -212,11 +212,12 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                 caretIndex);
             int length = this.txtRowIndex.GetLineLength(lineNumber);
 
-            // Select below raises SelectionChanged again; the flag makes that re-entrant call
-            // return immediately.
+            // Select below raises SelectionChanged again if the caret moves; the flag makes that
+            // re-entrant call return immediately, and is cleared after in case the caret stays.
             txtRowForceSelect = true;
             // Assumes every offset line has the same length, so line n starts at n * length.
             this.txtRowIndex.Select(lineNumber * length, 0);
+            txtRowForceSelect = false;
             this.TxtRowCustomSelection(lineNumber * length, length - 1);
         }
 
@@ -239,6 +240,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             {
                 txtColForceSelect = true;
                 this.txtColIndex.Select(0, 0);
+                txtColForceSelect = false;
                 return;
             }
 
@@ -252,6 +254,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                 txtColForceSelect = true;
                 // No point in selecting a single space
                 this.txtColIndex.Select(caretIndex, 0);
+                txtColForceSelect = false;
                 return;
             }
             else if (prevChar != ' ')
@@ -271,6 +274,8 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                 this.txtColIndex.Select(caretIndex, 0);
                 this.TxtColCustomSelection(caretIndex, 2);
             }
+
+            txtColForceSelect = false;
         }
 
         private void TxtRowCustomSelection(int start, int length)
