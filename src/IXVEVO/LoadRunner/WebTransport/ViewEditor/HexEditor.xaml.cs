@@ -137,9 +137,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             // offset 0.
             int rowIndex = NumOfColumns * -1;
 
-            byte[] allData = 
-                (byte[])Encoding.GetEncoding("ISO-8859-1").GetBytes(this.Data)
-                .Clone();
+            byte[] allData = Encoding.GetEncoding("ISO-8859-1").GetBytes(this.Data);
 
             // Header is limited to the data length, so 5 bytes produce headers 00 to 04 only.
             for (byte i = 0; i < NumOfColumns && i < this.Data.Length; i++)
