@@ -281,9 +281,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             if (length < 0)
                 return;
 
-            // endRect is not used; the width is charWidth * length.
             Rect startRect = this.txtRowIndex.GetRectFromCharacterIndex(start);
-            Rect endRect = this.txtRowIndex.GetRectFromCharacterIndex(start + length);
             double charWidth = this.txtRowIndex.GetRectFromCharacterIndex(1).Left
                 - this.txtRowIndex.GetRectFromCharacterIndex(0).Left;
 
@@ -301,7 +299,6 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                 return;
 
             Rect startRect = this.txtColIndex.GetRectFromCharacterIndex(start);
-            Rect endRect = this.txtColIndex.GetRectFromCharacterIndex(start + length);
             // Character width is measured from two adjacent characters in the column header, so it
             // depends on start + 2 being inside the text.
             double charWidth = this.txtColIndex.GetRectFromCharacterIndex(start + 2).Left
