@@ -29,17 +29,17 @@ namespace HexadecimalEditor
         /// <summary>
         /// Returns the number of characters selected in RawTextBox.
         /// </summary>
-        public int HexSelectionLength
+        public int RawSelectionLength
         {
             get
             {
-                return HexSelectionText.Length;
+                return RawSelectionText.Length;
             }
         }
         /// <summary>
         /// Returns the string that contains the selected characters.
         /// </summary>
-        public string HexSelectionText
+        public string RawSelectionText
         {
             get
             {
@@ -133,7 +133,7 @@ namespace HexadecimalEditor
         /// </summary>
         protected override void OnMouseUp(MouseButtonEventArgs e)
         {
-            if (this.HexSelectionLength > 0)
+            if (this.RawSelectionLength > 0)
             {
                 this.IsSelectionFinished = true;
             }
