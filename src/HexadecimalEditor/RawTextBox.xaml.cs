@@ -12,7 +12,6 @@ namespace HexadecimalEditor
         /// <summary>
         /// Static, so the drag state is shared by all RawTextBox instances.
         /// </summary>
-        private static int direction;
         private static int sFirst;
         private static int sLast;
 
@@ -76,7 +75,6 @@ namespace HexadecimalEditor
             this.IsSelectionFinished = false;
             sFirst = -1;
             sLast = -1;
-            direction = 0;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
