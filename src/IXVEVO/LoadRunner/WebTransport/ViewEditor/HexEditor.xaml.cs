@@ -321,7 +321,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                 return;
 
             this.DrawPolygon(htbHexData,
-                ref this.txtHexSelectionPolygon, start, length);
+                this.txtHexSelectionPolygon, start, length);
 
             int startLineNo = this.htbHexData.GetLineIndexFromCharacterIndex(start);
             int endLineNo = this.htbHexData.GetLineIndexFromCharacterIndex(
@@ -338,7 +338,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             rawLength += (endLineNo - startLineNo);     // Adjust for the '\n'
 
             if(rawLength > 0)
-                this.DrawPolygon(this.rtbRawData, ref this.txtRawSelectionPolygon,
+                this.DrawPolygon(this.rtbRawData, this.txtRawSelectionPolygon,
                     rawStart, rawLength);
         }
 
@@ -349,7 +349,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             /* Custom selection without selecting the text, thereby removing
              * the caret */
             // Start index
-            this.DrawPolygon(this.rtbRawData, ref this.txtRawSelectionPolygon,
+            this.DrawPolygon(this.rtbRawData, this.txtRawSelectionPolygon,
                 start, length);
 
             int lineNo = this.rtbRawData.GetLineIndexFromCharacterIndex(start);
@@ -407,7 +407,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             }
 
             tempEnd --;
-            this.DrawPolygon(this.htbHexData, ref this.txtHexSelectionPolygon,
+            this.DrawPolygon(this.htbHexData, this.txtHexSelectionPolygon,
                 hexStart, tempEnd);
         }
 
@@ -422,7 +422,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
         }
 
         private void DrawPolygon(System.Windows.Controls.TextBox txtBox,
-            ref System.Windows.Shapes.Polygon poly, int start, int length)
+            System.Windows.Shapes.Polygon poly, int start, int length)
         {
             // Empty ranges hide only the hex separator line; the polygon passed in stays as it
             // was.
