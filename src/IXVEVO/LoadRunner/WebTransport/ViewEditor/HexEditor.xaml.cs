@@ -480,7 +480,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                     temp--;
 
                 if (txtBox is HexadecimalEditor.HexTextBox)
-                    temp = temp + 2; // Length of the '\n', usually 2
+                    temp = temp + 2; // Skips the '\n' and the line's leading space
                 else
                     temp++;
 
