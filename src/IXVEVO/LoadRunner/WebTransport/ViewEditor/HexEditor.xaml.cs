@@ -264,7 +264,6 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             // highlight is not drawn then.
             if (txtRowForceSelect)
             {
-                txtRowForceSelect = true;
                 this.txtColIndex.Select(caretIndex, 0);
             }
             else
