@@ -351,63 +351,63 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
             this.DrawPolygon(this.rtbRawData, this.txtRawSelectionPolygon,
                 start, length);
 
-            int lineNo = this.rtbRawData.GetLineIndexFromCharacterIndex(start);
-            int endPos = this.rtbRawData.GetLineIndexFromCharacterIndex(
+            int startLineNo = this.rtbRawData.GetLineIndexFromCharacterIndex(start);
+            int endLineNo = this.rtbRawData.GetLineIndexFromCharacterIndex(
                 start + length - 1);
-            int hexStart = start - lineNo; // Because actual text in each line
+            int hexStart = start - startLineNo; // Because actual text in each line
             // The seperate because the length of the box might not be 3 * NumOfColumns
             hexStart = hexStart * 3 + 3;
             hexStart += (hexStart - 1) / ((NumOfColumns / 4) * 3);
             hexStart -= 2;
 
-            int hexLength = 0;
-            int temp = 0;
-            int tempEnd = length - (endPos - lineNo);
-            tempEnd *= 3; // For the space in-between
+            int startSpacers = 0;
+            int endSpacers = 0;
+            int hexLength = length - (endLineNo - startLineNo);
+            hexLength *= 3; // For the space in-between
 
             // Takes the first raw line's length, including its newline, as the row width for every
             // line.
             int charsInLine = this.rtbRawData.GetLineLength(0);
-            if (lineNo == endPos)
+            if (startLineNo == endLineNo)
             {
-                hexLength += (start % charsInLine + 1) / 4;
+                startSpacers += (start % charsInLine + 1) / 4;
                 if ((start % charsInLine + 1) % 4 == 0)
                 {
-                    hexLength--;
+                    startSpacers--;
                 }
-                temp += (start % charsInLine + length) / 4;
+                endSpacers += (start % charsInLine + length) / 4;
                 if ((start % charsInLine + length) % 4 == 0)
                 {
-                    temp--;
+                    endSpacers--;
                 }
-                tempEnd += (temp - hexLength);
+                hexLength += (endSpacers - startSpacers);
             }
             else
             {
                 // Partial first line
-                hexLength += (start % charsInLine + 1) / 4;
+                startSpacers += (start % charsInLine + 1) / 4;
                 if ((start % charsInLine + 1) % 4 == 0)
                 {
-                    hexLength--;
+                    startSpacers--;
                 }
-                hexLength = (NumOfColumns / 4) - hexLength;
-                tempEnd += hexLength;
+                startSpacers = (NumOfColumns / 4) - startSpacers;
+                hexLength += startSpacers;
 
                 // Partial last line
-                temp += (start + length) % charsInLine / 4;
+                endSpacers += (start + length) % charsInLine / 4;
                 if (((start + length) % charsInLine) % 4 == 0)
                 {
-                    temp--;
+                    endSpacers--;
                 }
-                tempEnd += temp;
+                hexLength += endSpacers;
 
                 // Full lines
-                tempEnd += ((endPos - lineNo - 1) * (NumOfColumns / 4));
+                hexLength += ((endLineNo - startLineNo - 1) * (NumOfColumns / 4));
             }
 
-            tempEnd --;
+            hexLength --;
             this.DrawPolygon(this.htbHexData, this.txtHexSelectionPolygon,
-                hexStart, tempEnd);
+                hexStart, hexLength);
         }
 
         private void txt_MouseDoubleClick(object sender,
