@@ -110,7 +110,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
 
         // Eight uppercase hex digits for row offsets, e.g. 32 gives "00000020". Values above
         // 0xFFFFFFFF are not possible for an int, so no truncation occurs.
-        private string padZeros(int inInt)
+        private string convertIntToHexString(int inInt)
         {
             StringBuilder sb = new StringBuilder();
             byte radix = 16;
@@ -156,7 +156,7 @@ namespace IXVEVO.LoadRunner.WebTransport.ViewEditor
                 if (indexCount == 0)
                 {
                     rowIndex += NumOfColumns;
-                    this.rowIndexData.Append("0x" + this.padZeros(rowIndex) + "\n");
+                    this.rowIndexData.Append("0x" + this.convertIntToHexString(rowIndex) + "\n");
                 }
 
                 this.hexData.Append(" " + this.convertByteToHexString(data));
